@@ -5,6 +5,7 @@ using Nenuacho.SimpleMessenger.Scripts;
 using Shared;
 using Statistics;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 
 namespace MVC.Login.Pipelines
 {

@@ -5,6 +5,7 @@ using MVC.Login.Messages;
 using Nenuacho.SimpleMessenger.Scripts;
 using Shared;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 
 namespace MVC.Login.Pipelines
 {

@@ -9,6 +9,7 @@ using Esri.GameEngine.Map;
 using Shared;
 using UnityEngine;
 using Object = UnityEngine.Object;
+using Debug = UnityEngine.Debug;
 
 namespace MVC.Login.Pipelines
 {

@@ -2,6 +2,7 @@ using System.Diagnostics;
 using System.Threading.Tasks;
 using Shared;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 
 namespace MVC.Login.Pipelines
 {

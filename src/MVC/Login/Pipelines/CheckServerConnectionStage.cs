@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using Shared;
 using Statistics;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 
 namespace MVC.Login.Pipelines
 {

@@ -6,6 +6,7 @@ using Nenuacho.SimpleMessenger.Scripts;
 using Shared;
 using SQLite;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 
 namespace MVC.Login.Pipelines
 {
