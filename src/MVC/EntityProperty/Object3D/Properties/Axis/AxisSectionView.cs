@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading.Tasks;
 
 using MVC.EntityProperty.Object3D.Shared;
-using MVC.EntityProperty.Object3D.Properties.TerrainDepth;
 using UnityEngine;
 
 namespace MVC.EntityProperty.Object3D.Properties.Axis

@@ -22,6 +22,7 @@ namespace MVC.EntityProperty.Object3D.Properties.HorizontalMovement
 
         protected override void AwakeInternal()
         {
+            _speedInput = GetComponentInChildren<InputWithResetView>(true);
         }
 
         protected override async Task BeforeInit()

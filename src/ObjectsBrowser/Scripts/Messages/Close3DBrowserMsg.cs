@@ -1,0 +1,6 @@
+namespace ObjectsBrowser.Scripts.Messages
+{
+    public class Close3DBrowserMsg
+    {
+    }
+}
