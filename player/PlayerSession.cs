@@ -37,7 +37,7 @@ public class PlayerSession
         UnityHost.LoadScene("LaunchScene");
         // The first frame runs Start (slow while the runtime warms up) and the first request starts late: wait longer once.
         UnityHost.Frame();
-        Settle(500);
+        Settle(1000);
     }
 
     /// <summary>Runs frames until posted work is quiet and no HTTP request is in flight (bounded): the frame loop alone can't see a pending request.</summary>

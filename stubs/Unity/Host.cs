@@ -80,12 +80,13 @@ namespace UnityEngine
         public static void Settle(int quietMs = 150, int maxMs = 10000)
         {
             var clock = System.Diagnostics.Stopwatch.StartNew();
-            long quietSince = 0;
+            long quietSince = -1;
             var seen = _posts;
             while (clock.ElapsedMilliseconds < maxMs)
             {
                 Frame();
-                if (_posts != seen || _pendingScene != null) { seen = _posts; quietSince = clock.ElapsedMilliseconds; }
+                // Quiet is counted from the end of the first frame, so a slow frame is not taken for quiet time.
+                if (quietSince < 0 || _posts != seen || _pendingScene != null) { seen = _posts; quietSince = clock.ElapsedMilliseconds; }
                 else if (clock.ElapsedMilliseconds - quietSince >= quietMs) break;
                 Thread.Sleep(1);
             }
