@@ -18,16 +18,20 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>The editor's jobs through the player: LaunchScene finds no server, LoginFailedView's Continue opens DevelopScene.</summary>
-public class EditorTests
+public class EditorTests : System.IDisposable
 {
-    private readonly PlayerSession _session = new(Directory.CreateTempSubdirectory("editor").FullName, "http://127.0.0.1:1/");
+    private readonly string _dir = Directory.CreateTempSubdirectory("editor").FullName;
+    private readonly PlayerSession _session;
 
     public EditorTests()
     {
+        _session = new PlayerSession(_dir, "http://127.0.0.1:1/");
         // The server-down screen can come a few frames after the session's first settle: Continue once it shows.
         for (var i = 0; i < 40 && UnityHost.ActiveScene != "DevelopScene"; i++) Run("click ContinueBtn");
         Assert.Equal("DevelopScene", UnityHost.ActiveScene);
     }
+
+    public void Dispose() => Directory.Delete(_dir, true);
 
     /// <summary>A command, which must not throw (the player reports an escaped exception as "[Exception] ...").</summary>
     private void Run(string command) => Assert.DoesNotContain("[Exception]", _session.Run(command));
