@@ -58,21 +58,18 @@ public class DevelopBootstrap : MonoBehaviour
             creator.Execute(new MapEnviroment(Input.mousePosition, _map.EngineToGeographic(hit.point)));
         }
 
+        // E turns the camera counter-clockwise seen from above, Q clockwise. An orbit takes the
+        // object and the camera afresh as it starts, so it circles where the object stands now.
         var context = _propPanel.Context;
-        if (context != _orbitTarget)
+        var direction = (Input.GetKey(KeyCode.E) ? 1 : 0) - (Input.GetKey(KeyCode.Q) ? 1 : 0);
+        if (direction != 0 && context != null)
         {
-            _orbitTarget = context;
-            if (context != null)
+            if (context != _orbitTarget)
             {
                 _cameraOperator.SetInitData(_sceneEntities.GetObjectById(context.Table.EventTableId, context.Table.Id, context.GetType()));
             }
-        }
-
-        // E turns the camera counter-clockwise seen from above, Q clockwise.
-        var direction = (Input.GetKey(KeyCode.E) ? 1 : 0) - (Input.GetKey(KeyCode.Q) ? 1 : 0);
-        if (direction != 0 && _orbitTarget != null)
-        {
             _cameraOperator.Rotate(direction * _orbitDegreesPerFrame);
         }
+        _orbitTarget = direction != 0 ? context : null;
     }
 }

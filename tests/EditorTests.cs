@@ -158,6 +158,13 @@ public class EditorTests : System.IDisposable
         Assert.False(camera.IsCameraMovementLocked);
         Run("frames 30");
         Assert.NotEqual(turn, obj.transform.rotation);
+
+        // An orbit after the drag circles the object where it stands now.
+        var cam = Camera.main.transform;
+        float Distance() => new Vector2(cam.position.x - obj.transform.position.x, cam.position.z - obj.transform.position.z).magnitude;
+        var distance = Distance();
+        Run("key E 30");
+        Assert.Equal(distance, Distance(), distance / 1000);
     }
 
     [Fact]
@@ -183,6 +190,7 @@ public class EditorTests : System.IDisposable
         Run("click HeightArrowControl/DownBtn");
         Assert.Equal(9990, table.Height);
         Assert.Equal("9990", Named("HeightInput").GetComponent<TMP_InputField>().text);
+        Assert.Equal(9990, Shown(ctx).GetComponent<ArcGISLocationComponent>().Position.Z);
 
         Run("type ObjectSizeInput 0");
         Assert.Equal(0.001f, table.ObjectSize, 1e-6f);
@@ -210,6 +218,10 @@ public class EditorTests : System.IDisposable
         var table = PlaceObject("Balloon").PropertyTable;
         Run("type AnimationSpeedInput 75");
         Assert.Equal(0.75f, table.AnimationSpeed);
+        // Reset shows the default as the section does, in percent.
+        Run("click AnimationSpeedInput/ResetBtn");
+        Assert.Equal(0.5f, table.AnimationSpeed);
+        Assert.Equal("50", Named("AnimationSpeedInput").GetComponent<TMP_InputField>().text);
 
         // 120° around the X dial at (1650, 500).
         Run("drag XDeg 1550 673.205");

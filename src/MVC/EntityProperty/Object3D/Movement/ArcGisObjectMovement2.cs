@@ -1,10 +1,13 @@
+using Esri.ArcGISMapsSDK.Components;
+using Esri.GameEngine.Geometry;
 using UnityEngine;
 
 namespace MVC.EntityProperty.Object3D.Movement
 {
     /// <summary>
     /// Turns the object about its vertical axis at RotationSpeed degrees a second, clockwise seen
-    /// from above when Clockwise is set; paused while the object is dragged.
+    /// from above when Clockwise is set, and keeps it at Height above its point; paused while the
+    /// object is dragged.
     /// </summary>
     public class ArcGisObjectMovement2 : MonoBehaviour
     {
@@ -22,6 +25,12 @@ namespace MVC.EntityProperty.Object3D.Movement
                 return;
             }
             transform.Rotate(0, (_properties.Clockwise ? 1 : -1) * _properties.RotationSpeed * Time.deltaTime, 0);
+            var location = GetComponent<ArcGISLocationComponent>();
+            var at = location.Position;
+            if (at.Z != _properties.Height)
+            {
+                location.Position = new ArcGISPoint(at.X, at.Y, _properties.Height, at.SpatialReference);
+            }
         }
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.Threading.Tasks;
 using TMPro;
 using UnityEngine;
@@ -42,15 +41,17 @@ namespace MVC.EntityProperty.Object3D.Shared
         }
 
         /// <summary>
-        /// Sets the table's field propName back to the object's prefab default and shows the value
-        /// in input, without notifying its listeners.
+        /// Sets the table's field propName back to the object's prefab default and shows the section
+        /// again, so input holds the default in the section's own units (AfterInit drops its
+        /// listeners first and sets the fields without notifying).
         /// </summary>
         protected void ResetProperty(string propName, TMP_InputField input)
         {
             var field = typeof(PropertyObjectTable).GetField(propName);
             var value = field.GetValue(PropertiesDataStorage.GetDefaultTable(ObjectTable?.PrefabId));
             field.SetValue(PropertyTable, value);
-            input.SetTextWithoutNotify(Convert.ToString(value, CultureInfo.InvariantCulture));
+            CurrentData.UpdateFrom(PropertyTable);
+            AfterInit();
         }
     }
 }
