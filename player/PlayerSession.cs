@@ -227,6 +227,7 @@ public class PlayerSession
             if (o.GetComponent<CustomToggleButton>() is { } c) sb.AppendLine($"switch {n}: {(c.Value ? "on" : "off")}");
             if (o.GetComponent<TMP_Dropdown>() is { } d)
                 sb.AppendLine($"dropdown {n}: {d.value}/{(d.value >= 0 && d.value < d.options.Count ? d.options[d.value].text : "")}");
+            if (o.GetComponent<Image>() is { sprite: { } im }) sb.AppendLine($"image {n}: {im.name}");
             if (o.GetComponent<RotateAroundPointUI>() is { } r) sb.AppendLine(string.Format(Inv, "dial {0}: {1:F1}", n, r.Angle));
             if (o.GetComponent<Button>() is { } b) sb.AppendLine($"button {n}{(b.interactable ? "" : " (not interactable)")}");
             if (o.GetComponent<ArcGISLocationComponent>() is { Position: { } p })

@@ -15,6 +15,7 @@ using ObjectsBrowser.Scripts;
 using ObjectsBrowser.Scripts.Messages;
 using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 /// <summary>The editor's jobs through the player: LaunchScene finds no server, LoginFailedView's Continue opens DevelopScene.</summary>
@@ -165,6 +166,11 @@ public class EditorTests : System.IDisposable
         var distance = Distance();
         Run("key E 30");
         Assert.Equal(distance, Distance(), distance / 1000);
+
+        // Closing the panel mid-drag ends the drag.
+        Run("down " + name);
+        Run("click ConfirmBtn");
+        Assert.False(camera.IsCameraMovementLocked);
     }
 
     [Fact]
@@ -175,6 +181,7 @@ public class EditorTests : System.IDisposable
         foreach (var command in new[] { "click FacingToViewerFlagToggle", "click AutoscaleToggle", "click ClockwiseToggle", "click BeldashkaToggle", "select FlagList 2" })
             Run(command);
         Assert.Equal((true, false, false, true, 2), (table.FacingToViewerFlag, table.Autoscale, table.Clockwise, table.Beldashka, table.FlagList));
+        Assert.Equal("Arrow-Anti-Clockwise", Named("DirectionIcon").GetComponent<Image>().sprite.name);
         Run("drag YDegControl 1700 900");
         Assert.Equal(-90, table.YDeg, 0.01f);
 
@@ -205,6 +212,7 @@ public class EditorTests : System.IDisposable
         Run("click RotationSpeedInput/ResetBtn");
         Assert.Equal(5, table.RotationSpeed);
         Assert.Equal("5", Named("RotationSpeedInput").GetComponent<TMP_InputField>().text);
+        Assert.Equal(90, Named("YDegControl").GetComponent<RotateAroundPointUI>().Angle, 0.01f);
 
         var opened = new List<Open3DBrowserMsg>();
         Dispatcher.Default.Sub<Open3DBrowserMsg>(opened.Add);
@@ -217,6 +225,8 @@ public class EditorTests : System.IDisposable
     {
         var table = PlaceObject("Balloon").PropertyTable;
         Run("type AnimationSpeedInput 75");
+        Assert.Equal(0.75f, table.AnimationSpeed);
+        Run("type AnimationSpeedInput abc");
         Assert.Equal(0.75f, table.AnimationSpeed);
         // Reset shows the default as the section does, in percent.
         Run("click AnimationSpeedInput/ResetBtn");

@@ -64,8 +64,12 @@ namespace MVC.EntityProperty.Object3D.Movement
       _currentSelectableObject.OnPointerUpEvent += OnDragUp;
     }
     
+    /// <summary>
+    /// A drag still in progress ends here as a pointer-up would end it.
+    /// </summary>
     public void Disable()
     {
+      if (_isDragging) OnDragUp();
       if (_currentSelectableObject != null)
       {
         _currentSelectableObject.OnPointerDownEvent -= OnDragDown;

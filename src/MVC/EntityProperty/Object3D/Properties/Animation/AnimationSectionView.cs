@@ -68,9 +68,11 @@ namespace MVC.EntityProperty.Object3D.Properties.Animation
       if (!Inited)
         return;
 
-      // Reverses the ×100 from AfterInit, so "75" becomes 0.75.
-      var speed = float.Parse(obj, CultureInfo.InvariantCulture) / 100f;
-      PropertyTable.AnimationSpeed = speed;
+      // Reverses the ×100 from AfterInit, so "75" becomes 0.75. Text that is not a number (empty,
+      // "-", "abc") leaves the stored speed as it is.
+      if (!float.TryParse(obj, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var speed))
+        return;
+      PropertyTable.AnimationSpeed = speed / 100f;
       
       CurrentData.UpdateFrom(PropertyTable);
       Changed?.Invoke();

@@ -81,8 +81,8 @@ namespace MVC.EntityProperty.Object3D.Properties.Levitation
             _yDegControl = GetComponentsInChildren<RotateAroundPointUI>(true).FirstOrDefault(x => x.name == "YDegControl");
 
             _directionIcon = GetComponentsInChildren<Image>(true).FirstOrDefault(x => x.name == "DirectionIcon");
-            _leftSprite = Resources.Load<Sprite>("PNG_Sprites/Explorer/Icons/Arrow-Clockwise");
-            _rightSprite = Resources.Load<Sprite>("PNG_Sprites/Explorer/Icons/Arrow-Anti-Clockwise");
+            _leftSprite = Resources.Load<Sprite>("PNG_Sprites/Explorer/Icons/Arrow-Anti-Clockwise");
+            _rightSprite = Resources.Load<Sprite>("PNG_Sprites/Explorer/Icons/Arrow-Clockwise");
         }
 
         /// <summary>
@@ -195,7 +195,7 @@ namespace MVC.EntityProperty.Object3D.Properties.Levitation
             }
             if (_yDegControl != null)
             {
-                _yDegControl.SetAngle(Data.YDeg, true);
+                _yDegControl.SetAngle(-Data.YDeg, true);
                 _yDegControl.OnAngleChanged += OnYDegChanged;
             }
             if (_heightArrowControl != null && _heightInput != null)
