@@ -74,6 +74,8 @@ namespace MVC.Login.Pipelines
             // Blocks until one of the handlers reports. If neither event fires, this stage never
             // finishes.
             var res = await _keyValidationTCS.Task;
+            _map.Map.DoneLoading -= OnMapDoneLoading;
+            _map.Map.LoadStatusChanged -= OnLoadStatusChanged;
 
             Debug.Log($"Валидность ключа: {res}");
 
