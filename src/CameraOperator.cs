@@ -37,13 +37,13 @@ public class CameraOperator
             return;
         }
 
-        var cloudLocation = target.GetComponent<ArcGISLocationComponent>();
+        var targetLocation = target.GetComponent<ArcGISLocationComponent>();
             
-        if (cloudLocation != null)
+        if (targetLocation != null)
         {
             // A geographic location component on the target takes priority over converting its
             // transform position.
-            _targetGeo = cloudLocation.Position;
+            _targetGeo = targetLocation.Position;
         }
         else
         {
@@ -89,12 +89,12 @@ public class CameraOperator
         var basePoint = _targetGeo;
     
         // Конвертация метров в градусы (упрощенная формула)
-        const double earthRadiusMeters = 111320.0; // 1 градус ≈ 111.32 км на экваторе
+        const double metersPerDegree = 111320.0; // 1 градус ≈ 111.32 км на экваторе
         var latRad = basePoint.Y * Mathf.Deg2Rad;
-        var metersPerDegLat = earthRadiusMeters;
+        var metersPerDegLat = metersPerDegree;
         // For example, at latitude 60° a degree of longitude spans 111320 × 0.5 = 55660 m, so 1000
         // m is about 0.018°. Near ±90° the divisor tends to zero.
-        var metersPerDegLon = earthRadiusMeters * math.cos(latRad); // Долгота сжимается с широтой
+        var metersPerDegLon = metersPerDegree * math.cos(latRad); // Долгота сжимается с широтой
     
         // Рассчитываем новые координаты в градусах
         var latOffset = offsetZ / metersPerDegLat;

@@ -39,7 +39,7 @@ public class SystemBoxView : MonoBehaviour,IMessageBoxView
         /// Static, so it is shared by all instances. The most recent Show or Close decides its
         /// value.
         /// </summary>
-        public static bool IsMassageBoxEnabled;
+        public static bool IsMessageBoxEnabled;
         
         /// <summary>
         /// Results with no entry here never get a visible button.
@@ -126,7 +126,7 @@ public class SystemBoxView : MonoBehaviour,IMessageBoxView
             
             root.SetActive(true);
             // Set once root is visible and cleared in Close.
-            IsMassageBoxEnabled = true;
+            IsMessageBoxEnabled = true;
         }
 
         private void OnButtonClick(MessageResult result)
@@ -146,7 +146,7 @@ public class SystemBoxView : MonoBehaviour,IMessageBoxView
                 size.y = defaultContainerHeight;
                 containerRect.sizeDelta = size;
             }
-            IsMassageBoxEnabled = false;
+            IsMessageBoxEnabled = false;
         }
         
         private string GetMessageTypeLabel(MessageType type)

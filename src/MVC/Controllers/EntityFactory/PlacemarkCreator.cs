@@ -23,14 +23,14 @@ namespace MVC.Controllers.EntityFactory
     /// </summary>
     public override async void Execute(MapEnviroment mapEnviroment)
     {
-      var description = "";
+      var name = "";
       var position = mapEnviroment.ArcGISPoint.ToGeoPoint();
       // Altitude is forced to 0 so the pin sits at ground level whatever height was clicked.
       position.Altitude = 0;
       string url = "http://maps.google.com/mapfiles/kml/paddle/blu-circle.png";
 
       PlacemarkContext context = await _builder.Build(
-        name: description,
+        name: name,
         point: position,
         fontColor: 0,
         color: 0,

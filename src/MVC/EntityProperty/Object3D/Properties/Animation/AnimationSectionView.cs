@@ -50,27 +50,27 @@ namespace MVC.EntityProperty.Object3D.Properties.Animation
       _speedInput.ResetClicked += ResetProperty;
     }
 
-    private void OnToggleChanged(bool obj)
+    private void OnToggleChanged(bool isOn)
     {
       // Edits that arrive before Inited is set are ignored.
       if (!Inited)
         return;
 
-      PropertyTable.AnimationEnabled = obj;
+      PropertyTable.AnimationEnabled = isOn;
       // Random start always follows the enabled flag; the toggle sets both together.
-      PropertyTable.AnimationRandomStart = obj;
+      PropertyTable.AnimationRandomStart = isOn;
       CurrentData.UpdateFrom(PropertyTable);
       Changed?.Invoke();
     }
 
-    private void OnSpeedChanged(string obj)
+    private void OnSpeedChanged(string text)
     {
       if (!Inited)
         return;
 
       // Reverses the ×100 from AfterInit, so "75" becomes 0.75. Text that is not a number (empty,
       // "-", "abc") leaves the stored speed as it is.
-      if (!float.TryParse(obj, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var speed))
+      if (!float.TryParse(text, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var speed))
         return;
       PropertyTable.AnimationSpeed = speed / 100f;
       

@@ -49,7 +49,7 @@ namespace MVC.EntityProperty.Object3D.Properties.HorizontalMovement
         }
 
 
-        private void OnSpeedValueChanged(string arg0)
+        private void OnSpeedValueChanged(string text)
         {
             if (!Inited)
             {
@@ -57,7 +57,7 @@ namespace MVC.EntityProperty.Object3D.Properties.HorizontalMovement
             }
             
             // Text that does not parse, such as a lone "-", is ignored until it does.
-            if (float.TryParse(arg0, NumberStyles.Float, CultureInfo.InvariantCulture, out var floatValue))
+            if (float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out var floatValue))
             {
                 PropertyTable.HMovementSpeed = floatValue;
                 UpdateDataAndNotify();
