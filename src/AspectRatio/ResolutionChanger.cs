@@ -29,7 +29,7 @@ namespace AspectRatio
     private void HandleAspectRatioChanged(AspectRatio ratio)
     {
       var (width, height) = _data.GetResolution(ratio);
-      OnResolutionChanged?.Invoke(new ValueTuple<int, int>(width, height));
+      OnResolutionChanged?.Invoke((width, height));
     }
     
     /// <summary>

@@ -58,7 +58,7 @@ namespace MVC.EntityProperty.Object3D.Properties.Levitation
             var toggles = GetComponentsInChildren<Toggle>(true);
             _facingToggle =
                 toggles.FirstOrDefault(x => x.name == "FacingToViewerFlagToggle");
-            _autoscaleToggle = GetComponentsInChildren<Toggle>(true).FirstOrDefault(x => x.gameObject.name == ("AutoscaleToggle"));
+            _autoscaleToggle = toggles.FirstOrDefault(x => x.name == "AutoscaleToggle");
             _clockwiseToggle =
                 toggles.FirstOrDefault(x => x.name == "ClockwiseToggle");
             _beldashkaToggle =
@@ -178,7 +178,7 @@ namespace MVC.EntityProperty.Object3D.Properties.Levitation
             if (_beldashkaToggle != null)
             {
                 _beldashkaToggle.SetValueWithoutNotify(Data.Beldashka);
-                _beldashkaToggle.ValueChanged += (OnBeldashkaChanged);
+                _beldashkaToggle.ValueChanged += OnBeldashkaChanged;
             }
             if (_flagListDropdown != null)
             {
@@ -250,7 +250,7 @@ namespace MVC.EntityProperty.Object3D.Properties.Levitation
             }
             if (_beldashkaToggle != null)
             {
-                _beldashkaToggle.ValueChanged -= (OnBeldashkaChanged);
+                _beldashkaToggle.ValueChanged -= OnBeldashkaChanged;
             }
             if (_flagListDropdown != null)
             {
@@ -330,12 +330,11 @@ namespace MVC.EntityProperty.Object3D.Properties.Levitation
                         Texture2D texture = new Texture2D(2, 2);
                         texture.LoadImage(imageBytes);
 
-                        Sprite sprite = Sprite.Create(
+                        _targetIconImage.sprite = Sprite.Create(
                             texture,
                             new Rect(0, 0, texture.width, texture.height),
                             new Vector2(0.5f, 0.5f)
                         );
-                        _targetIconImage.sprite = sprite;
                         _targetIconImage.gameObject.SetActive(true);
 
                         // ObjectTable may be null here, and then only the icon flag is updated.
@@ -463,8 +462,7 @@ namespace MVC.EntityProperty.Object3D.Properties.Levitation
         /// </summary>
         private void OnObjectSizeChanged(int displayValue)
         {
-            float convertedValue = displayValue / SizeMultiply;
-            PropertyTable.ObjectSize = convertedValue;
+            PropertyTable.ObjectSize = displayValue / SizeMultiply;
             _objectSizeInput.SetTextWithoutNotify(displayValue.ToString());
             UpdateDataAndNotify();
         }
@@ -476,9 +474,8 @@ namespace MVC.EntityProperty.Object3D.Properties.Levitation
                 // The control takes the size in stored units and returns an int in display units,
                 // which is divided again before storing. Typing 250 stores 0.25 unless the control
                 // clamps it.
-                int clampedValue = _objectSizeArrowControl.SetValue((float)intValue / SizeMultiply);
-                float converted = (float)clampedValue / SizeMultiply;
-                PropertyTable.ObjectSize = converted;
+                int clampedValue = _objectSizeArrowControl.SetValue(intValue / SizeMultiply);
+                PropertyTable.ObjectSize = clampedValue / SizeMultiply;
                 _objectSizeInput.SetTextWithoutNotify(clampedValue.ToString());
                 UpdateDataAndNotify();
             }
